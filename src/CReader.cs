@@ -78,7 +78,7 @@ namespace eWS3600 {
 				int size = Marshal.SizeOf(typeof(CRecord.record));
 				long toRead = bReader.BaseStream.Length;
 				int i = 0;
-				while (bReader.PeekChar() != -1) {
+				while (bReader.BaseStream.Position < toRead) {
 					data = bReader.ReadBytes(size);
 					GCHandle pData = GCHandle.Alloc(data, GCHandleType.Pinned);
 					CRecord.record cRecord = (CRecord.record)Marshal.PtrToStructure(pData.AddrOfPinnedObject(), typeof(CRecord.record));

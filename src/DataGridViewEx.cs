@@ -10,6 +10,13 @@ namespace eWS3600 {
 				base.OnMouseMove(e);
 			}
 		}
+
+		protected override void OnMouseDown(MouseEventArgs e) {
+			if (HitTest(e.X, e.Y).Type == DataGridViewHitTestType.RowHeader) {
+				SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+			}
+			base.OnMouseDown(e);
+		}
 		
 		protected override void OnCellMouseDown(DataGridViewCellMouseEventArgs e) {
 			if (e.ColumnIndex == -1) {
