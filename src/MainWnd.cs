@@ -14,8 +14,6 @@ namespace eWS3600 {
 
 		public MainWnd() {
 			Text = "eWS3600";
-			Width = 1000;
-			Height = 600;
 			string[] names = { "Timestamp", "Absolute pressure (hPa)", "Relative pressure (hPa)", "Wind speed (km/h)", "Wind direction", "Wind gust (km/h)", "Absolute rainfall (mm)", "Relative rainfall (mm)", "Indoor temperature (°C)", "Outdoor temperature (°C)", "Indoor humidity (%)", "Outdoor humidity (%)", "Unknown" };
 			for (int i = 0; i < names.Length; i++) {
 				Type type = i == CRecord.timestamp ? typeof(DateTime) : i == CRecord.wind_direction || i == CRecord.unknown ? typeof(uint) : typeof(float);
