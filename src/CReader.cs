@@ -19,7 +19,7 @@ namespace eWS3600 {
 					}
 				}
 			}
-			BinaryReader bReader = new BinaryReader(File.Open(fileName, FileMode.Open));
+			BinaryReader bReader = new BinaryReader(File.OpenRead(fileName));
 			try {
 				if (bReader.BaseStream.Length % CRecord.recordOffset != 0) {
 					throw new Exception();
@@ -72,7 +72,7 @@ namespace eWS3600 {
 			dataTable.Rows.Add(row);
 		}
 		public static bool deserialize(string fileName, DataTable dataTable, BackgroundWorker bw) {
-			BinaryReader bReader = new BinaryReader(File.Open(fileName, FileMode.Open));
+			BinaryReader bReader = new BinaryReader(File.OpenRead(fileName));
 			try {
 				Byte[] data;
 				int size = Marshal.SizeOf(typeof(CRecord.record));

@@ -36,14 +36,17 @@ namespace eWS3600 {
 		public void openReplacesRowsWithTheFileRecords() {
 			using (MainWnd wnd = new MainWnd()) {
 				Assert.True(CReader.read(file(25569, 25570), wnd.dataTable, wnd.bw));
-				Assert.True(CReader.read(file(utf8Date), wnd.dataTable, wnd.bw));
+				string name = file(utf8Date);
+				using (File.OpenRead(name)) {
+					Assert.True(CReader.read(name, wnd.dataTable, wnd.bw));
+				}
 				Assert.Single(wnd.dataTable.Rows);
 				object[] row = wnd.dataTable.Rows[0].ItemArray;
 				Assert.Equal(new DateTime(2023, 11, 14, 22, 52, 58, DateTimeKind.Utc).ToLocalTime(), row[CRecord.timestamp]);
 				Assert.Equal(2.5f * 3.6f, row[CRecord.wind_speed]);
 				Assert.Equal(5f * 3.6f, row[CRecord.wind_gust]);
 
-				string name = file(25569);
+				name = file(25569);
 				File.AppendAllText(name, "x");
 				Assert.False(CReader.read(name, wnd.dataTable, wnd.bw));
 			}
@@ -73,7 +76,10 @@ namespace eWS3600 {
 		public void appendAddsTheRecordsAfterTheExistingOnes() {
 			using (MainWnd wnd = new MainWnd()) {
 				Assert.True(CReader.read(file(25569), wnd.dataTable, wnd.bw));
-				Assert.True(CReader.deserialize(file(45000.5, utf8Date, 45001.5), wnd.dataTable, wnd.bw));
+				string name = file(45000.5, utf8Date, 45001.5);
+				using (File.OpenRead(name)) {
+					Assert.True(CReader.deserialize(name, wnd.dataTable, wnd.bw));
+				}
 				Assert.Equal(new float[] { 1013.5f, 1013.5f, 1014.5f, 1015.5f }, wnd.dataTable.Rows.Cast<System.Data.DataRow>().Select(r => (float)r[CRecord.absolute_pressure]));
 			}
 		}
