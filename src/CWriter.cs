@@ -11,12 +11,12 @@ namespace eWS3600 {
 			try {
 				for (int i = 0; i < dataTable.Rows.Count; i++) {
 					TimeSpan delphi = ((DateTime) dataTable.Rows[i][CRecord.timestamp]).ToUniversalTime() - new DateTime(1970, 1, 1);
-					bWriter.Write((double)((delphi.TotalSeconds / 86400) + CRecord.DELPHI1970));
+					bWriter.Write((delphi.TotalSeconds / 86400) + CRecord.DELPHI1970);
 					bWriter.Write((float) dataTable.Rows[i][CRecord.absolute_pressure]);
 					bWriter.Write((float) dataTable.Rows[i][CRecord.relative_pressure]);
-					bWriter.Write((float)((float) dataTable.Rows[i][CRecord.wind_speed] / 3.6f));
+					bWriter.Write((float) dataTable.Rows[i][CRecord.wind_speed] / 3.6f);
 					bWriter.Write((uint)dataTable.Rows[i][CRecord.wind_direction]);
-					bWriter.Write((float)((float)dataTable.Rows[i][CRecord.wind_gust] / 3.6f));
+					bWriter.Write((float)dataTable.Rows[i][CRecord.wind_gust] / 3.6f);
 					bWriter.Write((float) dataTable.Rows[i][CRecord.absolute_rainfall]);
 					bWriter.Write((float) dataTable.Rows[i][CRecord.relative_rainfall]);
 					bWriter.Write((float) dataTable.Rows[i][CRecord.indoor_temperature]);
@@ -48,12 +48,12 @@ namespace eWS3600 {
 				for (int i = 0; i < dataTable.Rows.Count; i++) {
 					if (map[i]) {
 						TimeSpan delphi = ((DateTime) dataTable.Rows[i][CRecord.timestamp]).ToUniversalTime() - new DateTime(1970, 1, 1);
-						bWriter.Write((double)((delphi.TotalSeconds / 86400) + CRecord.DELPHI1970));
+						bWriter.Write((delphi.TotalSeconds / 86400) + CRecord.DELPHI1970);
 						bWriter.Write((float)dataTable.Rows[i][CRecord.absolute_pressure]);
 						bWriter.Write((float)dataTable.Rows[i][CRecord.relative_pressure]);
-						bWriter.Write((float)((float)dataTable.Rows[i][CRecord.wind_speed] / 3.6f));
+						bWriter.Write((float)dataTable.Rows[i][CRecord.wind_speed] / 3.6f);
 						bWriter.Write((uint)dataTable.Rows[i][CRecord.wind_direction]);
-						bWriter.Write((float)((float)dataTable.Rows[i][CRecord.wind_gust] / 3.6f));
+						bWriter.Write((float)dataTable.Rows[i][CRecord.wind_gust] / 3.6f);
 						bWriter.Write((float)dataTable.Rows[i][CRecord.absolute_rainfall]);
 						bWriter.Write((float)dataTable.Rows[i][CRecord.relative_rainfall]);
 						bWriter.Write((float)dataTable.Rows[i][CRecord.indoor_temperature]);
