@@ -21,10 +21,10 @@ namespace eWS3600 {
 			}
 			BinaryReader bReader = new BinaryReader(File.OpenRead(fileName));
 			try {
-				if (bReader.BaseStream.Length % CRecord.recordOffset != 0) {
+				if (bReader.BaseStream.Length % CRecord.recordSize != 0) {
 					throw new Exception();
 				}
-				long rowCount = bReader.BaseStream.Length / CRecord.recordOffset;
+				long rowCount = bReader.BaseStream.Length / CRecord.recordSize;
 				bReader.BaseStream.Seek(0, SeekOrigin.Begin);
 				Byte[] data;
 				int size = Marshal.SizeOf(typeof(CRecord.record));

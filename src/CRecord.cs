@@ -30,6 +30,6 @@ namespace eWS3600 {
 			public uint unknown;
 		};
 
-		public static int recordOffset = 56;
+		public static int recordSize = 56;
 	}
 }
