@@ -8,7 +8,7 @@ using Xunit;
 namespace eWS3600 {
 	public class MainWndTests {
 		// 2023-11-14 22:52:58 UTC: its first bytes, f2 a1 a7 82, are a 4-byte UTF-8 sequence
-		const double utf8Date = 25569 + 1700002378 / 86400.0;
+		const double utf8Date = CRecord.DELPHI1970 + 1700002378 / 86400.0;
 
 		static string file(params double[] dates) {
 			string name = Path.GetTempFileName();
@@ -68,7 +68,7 @@ namespace eWS3600 {
 				string name = file(25569, utf8Date, 45000.5), copy = Path.GetTempFileName();
 				Assert.True(CReader.read(name, wnd.dataTable, wnd.bw));
 				Assert.True(CWriter.serialize(copy, wnd.dataTable, new bool[] { false, true, false }));
-				Assert.Equal(File.ReadAllBytes(name).Skip(56).Take(56), File.ReadAllBytes(copy));
+				Assert.Equal(File.ReadAllBytes(name).Skip(CRecord.recordSize).Take(CRecord.recordSize), File.ReadAllBytes(copy));
 			}
 		}
 
